@@ -1,0 +1,12 @@
+using System;
+using Plugin.ZendeNix.App.Enums;
+
+namespace Plugin.ZendeNix.App.Models
+{
+    public class NewPayRequest
+    {
+        public string SaleToken { get; set; }
+
+        public NewPayRequestType Type { get; set; }
+    }
+}
