@@ -22,7 +22,7 @@ namespace Plugin
             {
                 InitializeComponents();
                 ViewSession.Initialize();
-                NewPay.Main.Run(subscriptions);
+                ZendeNix.Main.Run(subscriptions);
                 Log.Warning("Start project:{ProjectName}, version:{ReleaseVersion}, env:{ReleaseType}",
                     "iiko-fps", "0.4.25", "dev");
             }
@@ -35,7 +35,7 @@ namespace Plugin
         private void InitializeComponents()
         {
             InitializeLogger();
-            NewPay.PluginContext.Initialize();
+            ZendeNix.App.PluginContext.Initialize();
         }
 
         private static void InitializeLogger()
@@ -79,7 +79,7 @@ namespace Plugin
         {
             try
             {
-                NewPay.Main.Stop();
+                ZendeNix.Main.Stop();
             }
             catch (System.Runtime.InteropServices.InvalidComObjectException)
             {

@@ -4,9 +4,9 @@ namespace Plugin.ZendeNix.App.DependencyInjection.Modules
 
     using Awesome.Iiko.ViewSession;
 
-    using Clients.ZendeNix.Models;
-    using Clients.ZendeNix.Payment;
-    using Clients.ZendeNix.Pos;
+    using Clients.NewPay.Models;
+    using Clients.NewPay.Payment;
+    using Clients.NewPay.Pos;
 
     using Helpers;
 

@@ -1,3 +1,4 @@
+using Plugin.ZendeNix.App;
 using Plugin.ZendeNix.App.Extensions;
 using Plugin.ZendeNix.App.Handlers.IikoIntegration;
 using Plugin.ZendeNix.App.Handlers.IikoNotifications;
@@ -24,7 +25,7 @@ namespace Plugin.ZendeNix
                 Workers.Initialize(subscriptions);
                 BeforeStats();
 
-                Log.Warning("Started. MachineToken:{MachineToken}", PluginContext.NewPayConfig.MachineToken);
+                Log.Warning("Started. MachineToken:{MachineToken}", PluginContext.ZendeNixConfig.MachineToken);
             }
             catch (Exception ex)
             {
@@ -43,7 +44,7 @@ namespace Plugin.ZendeNix
             Log.Information("HostRestaurant:{HostRestaurant}", PluginContext.Operations.GetHostRestaurant().ToJson());
             try
             {
-                if (PluginContext.Operations.GetNewPayPaymentType() == null)
+                if (PluginContext.Operations.GetZendeNixPaymentType() == null)
                 {
                     Log.Error("Тип оплаты NewPay не найден: {PaymentTypes}", PluginContext.Operations.GetPaymentTypes().ToJson());
                 }

@@ -10,7 +10,7 @@ using Resto.Front.Api;
 using Resto.Front.Api.Data.Security;
 using System;
 
-namespace Plugin.ZendeNix
+namespace Plugin.ZendeNix.App
 {
     public static class PluginContext
     {
@@ -24,7 +24,7 @@ namespace Plugin.ZendeNix
         public static INotificationService Notifications => Kernel.Get<INotificationService>();
         public static IPluginIntegrationService Integration => Kernel.Get<IPluginIntegrationService>();
         public static IPluginConfig PluginConfig => Kernel.Get<IPluginConfig>();
-        public static INewPayConfig NewPayConfig => Kernel.Get<INewPayConfig>();
+        public static IZendeNixConfig ZendeNixConfig => Kernel.Get<IZendeNixConfig>();
         public static IViewSession ViewController => Kernel.Get<IViewSession>("ViewControllerFirst");
         public static IViewSession ViewControllerSecond => Kernel.Get<IViewSession>(nameof(ViewControllerSecond));
         public static IPaymentClient PaymentClient => Kernel.Get<IPaymentClient>();

@@ -83,8 +83,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
         internal override void Run()
         {
             PosList = new ObservableCollection<PosResponse>(_client.GetPosList().OrderBy(o => o.PosName));
-            SelectedPos = PluginContext.NewPayConfig.PosKey != null
-                ? PosList.IndexOf(PosList.FirstOrDefault(q => q.PosKey == PluginContext.NewPayConfig.PosKey))
+            SelectedPos = PluginContext.ZendeNixConfig.PosKey != null
+                ? PosList.IndexOf(PosList.FirstOrDefault(q => q.PosKey == PluginContext.ZendeNixConfig.PosKey))
                 : PosList.IndexOf(PosList.FirstOrDefault());
         }
 
@@ -164,7 +164,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
                     if (ConfigManager.PosKeySave(PosList[SelectedPos].PosKey))
                     {
-                        PluginContext.NewPayConfig.PosKey = PosList[SelectedPos].PosKey;
+                        PluginContext.ZendeNixConfig.PosKey = PosList[SelectedPos].PosKey;
                         PluginContext.Operations.AddNotificationMessage("Настройки кассы сохранены", "FpsPlugin",
                             TimeSpan.FromSeconds(5));
                         RxWindowStatus.ChangeState(false);

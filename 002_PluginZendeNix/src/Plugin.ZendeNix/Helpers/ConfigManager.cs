@@ -62,7 +62,7 @@ namespace Plugin.ZendeNix.App.Helpers
         }
 
 
-        public static INewPayConfig NewPayConfigLoad()
+        public static IZendeNixConfig ZendeNixConfigLoad()
         {
             var pathConfigFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ConfigFileName);
             if (File.Exists(pathConfigFile))

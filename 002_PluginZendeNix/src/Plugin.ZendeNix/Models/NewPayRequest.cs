@@ -7,6 +7,6 @@ namespace Plugin.ZendeNix.App.Models
     {
         public string SaleToken { get; set; }
 
-        public NewPayRequestType Type { get; set; }
+        public ZendeNixRequestType Type { get; set; }
     }
 }

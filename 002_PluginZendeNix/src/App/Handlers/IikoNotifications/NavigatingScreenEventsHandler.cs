@@ -100,7 +100,7 @@ namespace Plugin.ZendeNix.App.Handlers.IikoNotifications
             {
                 Serilog.Log.Information("Оплата ZendeNix добавлена через рекомендацию");
 
-                var zendeNixPaymentDataContext = new ZendeNixPaymentDataContext
+                var zendeNixPaymentDataContext = new NewPayPaymentDataContext
                 {
                     IsPaid = false,
                     IsOffline = false,

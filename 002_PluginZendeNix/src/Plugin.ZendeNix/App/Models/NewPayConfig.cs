@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace Plugin.ZendeNix.App.Models
 {
-    public class NewPayConfig : INewPayConfig
+    public class NewPayConfig : IZendeNixConfig
     {
         [JsonProperty("fps_server")]
         public string Server { get; set; }

@@ -137,7 +137,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
             CheckPaymentPreloaderVisibility = Visibility.Visible;
             CancelPaymentPreloaderVisibility = Visibility.Visible;
             
-            ManualPaymentButtonVisibility = PluginContext.NewPayConfig.ManualPayment ? Visibility.Visible : Visibility.Collapsed;
+            ManualPaymentButtonVisibility = PluginContext.ZendeNixConfig.ManualPayment ? Visibility.Visible : Visibility.Collapsed;
 
             Price = paymentSum;
 
@@ -596,7 +596,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         private void StartTimerPaymentCancel()
         {
-            var timeSec = PluginContext.NewPayConfig.PayLifetimeInSecond;
+            var timeSec = PluginContext.ZendeNixConfig.PayLifetimeInSecond;
             
             _timerPaymentCancel = new Timer(TimeSpan.FromSeconds(timeSec).TotalMilliseconds);
             _timerPaymentCancel.Elapsed += (sender, arg) => OnPaymentCancel();

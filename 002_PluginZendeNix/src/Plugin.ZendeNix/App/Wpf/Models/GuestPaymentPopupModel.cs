@@ -1,7 +1,6 @@
 using Plugin.ZendeNix.App.Wpf.Base;
 using Plugin.ZendeNix.App.Wpf.ViewModels;
 using QRCoder;
-using QRCoder.Xaml;
 using Serilog;
 using System;
 using System.Threading.Tasks;

@@ -16,7 +16,7 @@ namespace Plugin.ZendeNix.App.Wpf.ViewModels
             }
         }
 
-        public ObservableCollection<Clients.ZendeNix.Models.PosResponse> PosList
+        public ObservableCollection<Clients.NewPay.Models.PosResponse> PosList
         {
             get
             {

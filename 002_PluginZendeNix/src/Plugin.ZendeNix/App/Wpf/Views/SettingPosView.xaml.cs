@@ -1,5 +1,5 @@
 using Awesome.Iiko.ViewSession.Helpers;
-using Clients.ZendeNix.Pos;
+using Clients.NewPay.Pos;
 using Plugin.ZendeNix.App.Helpers;
 using Plugin.ZendeNix.App.Wpf.Base;
 using Plugin.ZendeNix.App.Wpf.Models;
