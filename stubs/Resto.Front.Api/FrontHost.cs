@@ -97,7 +97,18 @@ namespace Resto.Front.Api.StandIn
 
         public void ChangeScreen(IScreen screen) => screenChanged.OnNext(screen);
 
-        public void PressButton(string caption) => Buttons.First(button => button.Caption == caption).Callback(ViewManager, null);
+        /// <summary>The cashier presses a plug-in's button; what it throws is shown as an error, as iikoFront does.</summary>
+        public void PressButton(string caption)
+        {
+            try
+            {
+                Buttons.First(button => button.Caption == caption).Callback(ViewManager, null);
+            }
+            catch (Exception exception)
+            {
+                Error($"Кнопка \"{caption}\" завершилась с ошибкой", exception);
+            }
+        }
 
         private void Write(string level, string message)
         {

@@ -17,12 +17,14 @@ namespace Plugin.ZendeNix.App.Handlers.IikoIntegration
     /// </summary>
     public sealed class ButtonPosSettingHandler : IDisposable
     {
+        private readonly IDisposable _button;
+
         /// <summary>
         /// Инициализирует экземпляр обработчика кнопки "Выбор кассы".
         /// </summary>
         public ButtonPosSettingHandler()
         {
-            PluginContext.Integration.AddButton(new Button("Выбор кассы", this.ShowPosSetting));
+            _button = PluginContext.Integration.AddButton(new Button("Выбор кассы", this.ShowPosSetting));
         }
 
         /// <summary>
@@ -40,6 +42,7 @@ namespace Plugin.ZendeNix.App.Handlers.IikoIntegration
         /// </summary>
         public void Dispose()
         {
+            _button?.Dispose();
             GC.SuppressFinalize(this);
         }
     }
