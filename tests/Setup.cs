@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
+using System.Net;
 using Clients.NewPay.Models;
 using Clients.NewPay.Pos;
 using Newtonsoft.Json.Linq;
@@ -42,7 +42,7 @@ namespace Tests
             PluginContext.ResetModule();
         }
 
-        protected NewPayConfig Config_ => (NewPayConfig)PluginContext.ZendeNixConfig;
+        protected NewPayConfig ZendeNixConfig => (NewPayConfig)PluginContext.ZendeNixConfig;
 
         private static ZendeNixService StartService()
         {
@@ -62,6 +62,9 @@ namespace Tests
 
         protected static PaymentDataContext Data(bool isPaid, string saleToken = null)
             => new PaymentDataContext { CustomData = $"{{\"IsPaid\":{isPaid.ToString().ToLower()},\"IsOffline\":false,\"SaleToken\":\"{saleToken}\"}}" };
+
+        /// <summary>The guest's bank pays through the payment's QR link; the service's answer.</summary>
+        protected static string PayByQr(string qrLink) => new WebClient().UploadString(qrLink, string.Empty);
 
         protected string HostLog => string.Join("\n", Host.Log);
     }
