@@ -50,12 +50,14 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         public void SelectCancel()
         {
+            IsClosing = true;
             OnCancel?.Invoke();
             PluginContext.ViewController.Close();
         }
 
         public void SelectZendeNix()
         {
+            IsClosing = true;
             OnZendeNix?.Invoke();
 
             try
@@ -77,6 +79,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         public void SelectOtherPay()
         {
+            IsClosing = true;
             OnOtherPay?.Invoke();
             PluginContext.ViewController.Close();
         }
