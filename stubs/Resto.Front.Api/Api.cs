@@ -95,9 +95,9 @@ namespace Resto.Front.Api.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class PluginLicenseModuleIdAttribute : Attribute
     {
-        public PluginLicenseModuleIdAttribute(int moduleId) => ModuleId = moduleId;
-
-        public int ModuleId { get; }
+        public PluginLicenseModuleIdAttribute(int moduleId)
+        {
+        }
     }
 }
 
@@ -146,9 +146,8 @@ namespace Resto.Front.Api.Data.Security
     {
     }
 
-    public interface IUser : Common.IEntity
+    public interface IUser
     {
-        string Name { get; }
     }
 }
 
@@ -230,7 +229,7 @@ namespace Resto.Front.Api.Data.Payments
         PaymentTypeKind Kind { get; }
     }
 
-    public interface IPaymentItem : Common.IEntity
+    public interface IPaymentItem
     {
         decimal Sum { get; }
         bool IsPrepay { get; }
@@ -269,7 +268,7 @@ namespace Resto.Front.Api.Data.Orders
         string Name { get; }
     }
 
-    public interface IOrder : Common.IEntity, IOrderStub
+    public interface IOrder : IOrderStub
     {
         int Number { get; }
         DateTime OpenTime { get; }

@@ -240,7 +240,6 @@ namespace Resto.Front.Api.StandIn
 
     public sealed class User : IUser, ICredentials
     {
-        public Guid Id { get; } = Guid.NewGuid();
         public string Name { get; set; }
     }
 
@@ -266,7 +265,6 @@ namespace Resto.Front.Api.StandIn
 
     public sealed class PaymentItem : IPaymentItem
     {
-        public Guid Id { get; } = Guid.NewGuid();
         public decimal Sum { get; set; }
         public bool IsPrepay { get; set; }
         public IPaymentType Type { get; set; }
