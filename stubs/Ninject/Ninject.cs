@@ -29,8 +29,6 @@ namespace Ninject
             }
         }
 
-        IKernel IContext.Kernel => this;
-
         public IBindingToSyntax<T> Bind<T>()
         {
             var binding = new Binding<T>();
@@ -120,9 +118,9 @@ namespace Ninject
 
 namespace Ninject.Activation
 {
+    /// <summary>What a binding's method is handed when it makes an instance.</summary>
     public interface IContext
     {
-        IKernel Kernel { get; }
     }
 }
 
