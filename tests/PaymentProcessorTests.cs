@@ -93,7 +93,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ReturnPaymentLogsAnUnknownSaleTokenAndFailsWithoutTheService()
+        public void ReturnPaymentLogsAnUnknownSaleTokenAndFailsWithoutTheServiceOrThePaymentData()
         {
             UseNewPos();
             Return(300, Data(true, "unknown"));
@@ -101,6 +101,7 @@ namespace Tests
 
             ZendeNixConfig.Server = "http://127.0.0.1:1/";
             Assert.Throws<PaymentActionFailedException>(() => Return(300, Data(true, "unknown")));
+            Assert.Throws<PaymentActionFailedException>(() => Return(300, new PaymentDataContext()));
         }
 
         private void Return(decimal sum, PaymentDataContext context)

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Clients.NewPay.Enums;
 using Clients.NewPay.Models;
 using Plugin.ZendeNix.App;
 using Plugin.ZendeNix.App.Helpers;
+using Plugin.ZendeNix.App.Wpf.Models;
+using Serilog;
 using Xunit;
 
 namespace Tests
@@ -73,6 +76,19 @@ namespace Tests
             Assert.True(ConfigManager.PosKeySave(pos.PosKey));
             PluginContext.ResetModule();
             Assert.Equal(pos.PosKey, PluginContext.ZendeNixConfig.PosKey);
+        }
+
+        [Fact]
+        public void CreatingAPosWithTheDialogCancelledRestoresTheMinimizedWindow()
+        {
+            var states = new List<bool>();
+            using (RxWindowStatus.ChangeStateSubject.Subscribe(states.Add))
+            {
+                new SettingPosModel(Host.ViewManager, Log.Logger, PluginContext.PosClient).CreatePos();
+                Assert.True(SpinWait.SpinUntil(() => HostLog.Contains("Касса не добавлена"), 5000));
+            }
+
+            Assert.Equal(new[] { true, true }, states);
         }
     }
 }

@@ -109,10 +109,11 @@ namespace Plugin.ZendeNix.App.Wpf.Models
         {
             try
             {
-                if (!(_viewManager.ShowInputDialog("Для сохранения введите пин-код:", InputDialogTypes.Number) is NumberInputDialogResult dialogRes))
+                var dialog = _viewManager.ShowInputDialog("Для сохранения введите пин-код:", InputDialogTypes.Number);
+                RxWindowStatus.ChangeState(true);
+                if (!(dialog is NumberInputDialogResult dialogRes))
                     throw new ArgumentNullException("pin", "Не был введен пин-код");
 
-                RxWindowStatus.ChangeState(true);
                 PluginContext.Operations.AuthenticateByPin(dialogRes.Number.ToString());
                 if (PosList.FirstOrDefault(q => q.PosName.ToLower().Equals(NameNewPos.ToLower())) != null)
                     throw new Exception("Касса с таким именем уже существует");

@@ -188,6 +188,7 @@ namespace Plugin.ZendeNix.App.Processors
             catch (Exception ex)
             {
                 Log.Error(ex, "Не удалось корректно провести операцию возврата средств из-за ошибки: {ErrorMEssage}", ex.Message);
+                throw new PaymentActionFailedException(ex.Message);
             }
         }
 

@@ -42,6 +42,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
         private Action<decimal, string> _onOffline;
 
         private Window _guestPaymentPopupView;
+
+        private readonly object _closingLock = new object();
         
         private WaitPaymentPopupView WaitPaymentPopupView => PluginContext.ViewController.CurrentView as WaitPaymentPopupView;
 
@@ -282,7 +284,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
                 /* https://en.wikipedia.org/wiki/Microsoft_Windows_version_history */
                 
-                if (versionInfo.Major < 6 || (versionInfo.Major >= 6 && versionInfo.Minor < 2))
+                if (versionInfo.Major < 6 || (versionInfo.Major == 6 && versionInfo.Minor < 2))
                 {
                     PopupText = "Автоматическая проверка платежа недоступна, используйте\n кнопку \"Проверить статус оплаты\"";
                 }
@@ -360,7 +362,10 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         public void OnPaymentCompleted()
         {
-            IsClosing = true;
+            if (!TryBeginClosing())
+            {
+                return;
+            }
             
             GuestPaymentView?.Dispatcher.Invoke(() =>
             {
@@ -380,10 +385,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
         { 
             WaitPaymentPopupView.WindowState = WindowState.Minimized;
             
-            if(ViewManager.ShowYesNoPopup("", "Вы уверены\nчто хотите подтвердить оплату в ручном режиме?"))
+            if(ViewManager.ShowYesNoPopup("", "Вы уверены\nчто хотите подтвердить оплату в ручном режиме?") && TryBeginClosing())
             {
-                IsClosing = true;
-                
                 GuestPaymentView?.Dispatcher.Invoke(() =>
                 {
                     GuestPaymentView?.DataContext.Model.ShowGratitude();
@@ -418,7 +421,10 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                     return;
                 }
             
-                IsClosing = true;
+                if (!TryBeginClosing())
+                {
+                    return;
+                }
 
                 CancelPaymentPreloaderVisibility = Visibility.Visible;
             
@@ -433,12 +439,12 @@ namespace Plugin.ZendeNix.App.Wpf.Models
             
                     Operation?.AddNotificationMessage("Оплата через NewPay была отменена", "FpsPlugin", TimeSpan.FromSeconds(15));
                     
+                    var saleToken = _saleToken;
+
                     Task.Run(() =>
                     {
                         try
                         {
-                            var saleToken = _saleToken;
-
                             PluginContext.PaymentClient.Cancel();
                             PluginContext.PaymentClient.Return(saleToken);
                         }
@@ -459,6 +465,23 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                 
                 IsClosing = false;
                 CancelPaymentPreloaderVisibility = Visibility.Collapsed;
+            }
+        }
+
+        /// <summary>
+        /// Начинает закрытие, если оно еще не начато: оплата завершается или отменяется только один раз
+        /// </summary>
+        private bool TryBeginClosing()
+        {
+            lock (_closingLock)
+            {
+                if (IsClosing)
+                {
+                    return false;
+                }
+
+                IsClosing = true;
+                return true;
             }
         }
 

@@ -223,8 +223,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
             BackGroundColor = new SolidColorBrush(black);
             Message = "Нет доступа к ZendeNix".ToUpper();
             GratitudeVisibility = Visibility.Visible;
-            QrCodeVisibility = Visibility.Collapsed;
             SetQrCode(QrLink, "#FFffffff", "#FFD54545");
+            QrCodeVisibility = Visibility.Collapsed;
         }
 
         public void ShowYesInternet()
