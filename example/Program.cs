@@ -27,7 +27,7 @@ internal static class Program
             var configs = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "iiko-configs-" + Guid.NewGuid().ToString("N"))).FullName;
 
             // The POS that the cashier chose earlier through "Выбор кассы".
-            var pos = new PosClient(Serilog.Log.Logger, new Settings { ApiKey = (string)config["fps_api_key"], UserToken = (string)config["fps_user_token"], Server = server }).CreatePost("Касса 1");
+            var pos = new PosClient(Serilog.Log.Logger, new Settings { ApiKey = (string)config["fps_api_key"], UserToken = (string)config["fps_user_token"], Server = server }).CreatePos("Касса 1");
             File.WriteAllText(Path.Combine(configs, "pos_fps.key"), pos.PosKey);
             Console.WriteLine($"Service stand-in at {service.Address}, POS \"{pos.PosName}\" {pos.PosKey}");
 

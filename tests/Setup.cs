@@ -54,7 +54,7 @@ namespace Tests
         /// <summary>A new POS at the service, chosen for this cash register as "Выбор кассы" saves it.</summary>
         protected PosResponse UseNewPos()
         {
-            var pos = PluginContext.PosClient.CreatePost("Касса " + Guid.NewGuid().ToString("N"));
+            var pos = PluginContext.PosClient.CreatePos("Касса " + Guid.NewGuid().ToString("N"));
             File.WriteAllText(Path.Combine(Host.GetConfigsDirectoryPath(), "pos_fps.key"), pos.PosKey);
             PluginContext.ResetModule();
             return pos;

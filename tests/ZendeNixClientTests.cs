@@ -68,10 +68,10 @@ namespace Tests
         [Fact]
         public void PosAreCreatedWithUniqueNamesListedAndTheChosenKeyIsKept()
         {
-            var pos = PluginContext.PosClient.CreatePost("Бар " + Guid.NewGuid().ToString("N"));
+            var pos = PluginContext.PosClient.CreatePos("Бар " + Guid.NewGuid().ToString("N"));
             Assert.Equal(ResponseCodeError.NoError, pos.CodeError);
             Assert.Contains(PluginContext.PosClient.GetPosList(), item => item.PosKey == pos.PosKey && item.PosName == pos.PosName && item.IsEnabled);
-            Assert.NotEqual(ResponseCodeError.NoError, PluginContext.PosClient.CreatePost(pos.PosName.ToUpper()).CodeError);
+            Assert.NotEqual(ResponseCodeError.NoError, PluginContext.PosClient.CreatePos(pos.PosName.ToUpper()).CodeError);
 
             Assert.True(ConfigManager.PosKeySave(pos.PosKey));
             PluginContext.ResetModule();

@@ -18,7 +18,7 @@ namespace Clients.NewPay.Pos
             return Send<List<PosResponse>>("pos/list");
         }
 
-        public PosResponse CreatePost(string name)
+        public PosResponse CreatePos(string name)
         {
             return Send<PosResponse>("pos/create", new { Name = name });
         }

@@ -30,10 +30,10 @@ namespace Plugin.ZendeNix.App.DependencyInjection.Controllers
         /// <summary>
         /// Конструктор.
         /// </summary>
-        /// <param name="modul">Модуль для IoC контейнера.</param>
-        public NinjectController(NinjectModule modul)
+        /// <param name="module">Модуль для IoC контейнера.</param>
+        public NinjectController(NinjectModule module)
         {
-            this.Module = modul;
+            this.Module = module;
             this.ResetModule();
         }
 

@@ -123,7 +123,7 @@ namespace Plugin.ZendeNix.App.Handlers.IikoNotifications
         {
             this._subscriptions = new CompositeDisposable
             {
-                PluginContext.Notifications.SubscribeOnNavigatingToPaymentScreen((order, pointOfSail, os, vm) =>
+                PluginContext.Notifications.SubscribeOnNavigatingToPaymentScreen((order, pointOfSale, os, vm) =>
                 {
                     this.NavigatingToPaymentScreen(order, os);
                 }),

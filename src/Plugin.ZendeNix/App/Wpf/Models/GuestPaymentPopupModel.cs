@@ -173,8 +173,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         public void ShowGratitude()
         {
-            var black = System.Windows.Media.Color.FromArgb(255, 0, 176, 118);
-            BackGroundColor = new SolidColorBrush(black);
+            var color = System.Windows.Media.Color.FromArgb(255, 0, 176, 118);
+            BackGroundColor = new SolidColorBrush(color);
             Message = "Оплачено".ToUpper();
             GratitudeVisibility = Visibility.Visible;
             QrCodeVisibility = Visibility.Visible;
@@ -196,8 +196,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         public void ShowCancel()
         {
-            var black = System.Windows.Media.Color.FromArgb(255, 213, 69, 69);
-            BackGroundColor = new SolidColorBrush(black);
+            var color = System.Windows.Media.Color.FromArgb(255, 213, 69, 69);
+            BackGroundColor = new SolidColorBrush(color);
             Message = "Отмена".ToUpper();
             GratitudeVisibility = Visibility.Visible;
             QrCodeVisibility = Visibility.Visible;
@@ -219,8 +219,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         public void ShowNoInternet()
         {
-            var black = System.Windows.Media.Color.FromArgb(255, 213, 69, 69);
-            BackGroundColor = new SolidColorBrush(black);
+            var color = System.Windows.Media.Color.FromArgb(255, 213, 69, 69);
+            BackGroundColor = new SolidColorBrush(color);
             Message = "Нет доступа к ZendeNix".ToUpper();
             GratitudeVisibility = Visibility.Visible;
             SetQrCode(QrLink, "#FFffffff", "#FFD54545");
@@ -229,8 +229,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         public void ShowYesInternet()
         {
-            var black = System.Windows.Media.Color.FromArgb(255, 0, 0, 0);
-            BackGroundColor = new SolidColorBrush(black);
+            var color = System.Windows.Media.Color.FromArgb(255, 0, 0, 0);
+            BackGroundColor = new SolidColorBrush(color);
             Message = "Ожидание платежа".ToUpper();
             GratitudeVisibility = Visibility.Visible;
             QrCodeVisibility = Visibility.Visible;

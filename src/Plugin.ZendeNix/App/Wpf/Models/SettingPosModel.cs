@@ -118,7 +118,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                 if (PosList.FirstOrDefault(q => q.PosName.ToLower().Equals(NameNewPos.ToLower())) != null)
                     throw new Exception("Касса с таким именем уже существует");
 
-                var posResponse = _client.CreatePost(NameNewPos);
+                var posResponse = _client.CreatePos(NameNewPos);
                 if (posResponse == null)
                     throw new Exception("Некорректный ответ");
 

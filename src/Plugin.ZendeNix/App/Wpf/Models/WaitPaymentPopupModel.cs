@@ -213,12 +213,12 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
                             sum += compoundItem.CommonModifiers?.Sum(modifier => modifier.ResultSum) ?? 0;
                             sum += compoundItem.AvailableCommonGroupModifiers?.Sum(modifier =>
-                                modifier.Items.Sum(childModifer => childModifer.Product?.Price)) ?? 0;
+                                modifier.Items.Sum(childModifier => childModifier.Product?.Price)) ?? 0;
                             sum += compoundItem.AvailableCommonSimpleModifiers?.Sum(modifier => 
                                 modifier.Product.Price) ?? 0;
 
                             sum += compoundItem.AvailableComponentGroupModifiers?.Sum(modifier =>
-                                       modifier.Items.Sum(childModifer => childModifer.Product?.Price)) ?? 0;
+                                       modifier.Items.Sum(childModifier => childModifier.Product?.Price)) ?? 0;
                             sum += compoundItem.AvailableComponentSimpleModifiers?.Sum(modifier =>
                                 modifier.Product.Price) ?? 0;
                             
