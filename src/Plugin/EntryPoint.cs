@@ -7,7 +7,6 @@ using Resto.Front.Api;
 using Resto.Front.Api.Attributes;
 using Sentry.Serilog;
 using Serilog;
-using Data = Resto.Front.Api.Data;
 
 namespace Plugin
 {
@@ -68,7 +67,7 @@ namespace Plugin
         private static void AddIikoTags(SentrySerilogOptions item)
         {
             var terminal = PluginContext.Operations.GetHostTerminal();
-            item.DefaultTags.Add("TerminalId", ((Data.Common.IEntity)terminal).Id.ToString());
+            item.DefaultTags.Add("TerminalId", terminal.Id.ToString());
             item.DefaultTags.Add("TerminalName", terminal.Name);
             var restaurant = PluginContext.Operations.GetHostRestaurant();
             item.DefaultTags.Add("CompanyName", restaurant.CompanyName);

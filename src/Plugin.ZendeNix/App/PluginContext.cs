@@ -25,8 +25,8 @@ namespace Plugin.ZendeNix.App
         public static IPluginIntegrationService Integration => Kernel.Get<IPluginIntegrationService>();
         public static IPluginConfig PluginConfig => Kernel.Get<IPluginConfig>();
         public static IZendeNixConfig ZendeNixConfig => Kernel.Get<IZendeNixConfig>();
-        public static IViewSession ViewController => Kernel.Get<IViewSession>("ViewControllerFirst");
-        public static IViewSession ViewControllerSecond => Kernel.Get<IViewSession>(nameof(ViewControllerSecond));
+        public static IViewSession ViewController => Kernel.Get<IViewSession>(PluginContextModule.ViewControllerFirst);
+        public static IViewSession ViewControllerSecond => Kernel.Get<IViewSession>(PluginContextModule.ViewControllerSecond);
         public static IPaymentClient PaymentClient => Kernel.Get<IPaymentClient>();
         public static PosClient PosClient => Kernel.Get<PosClient>();
         public static void Initialize()

@@ -14,7 +14,6 @@ namespace Plugin.ZendeNix.App.Extensions
     using Resto.Front.Api.Data.Payments;
     using Resto.Front.Api.Data.Print;
     using Resto.Front.Api.Data.Security;
-    using Resto.Front.Api.Editors.Stubs;
     using Resto.Front.Api.Exceptions;
 
     using Serilog;
@@ -108,10 +107,10 @@ namespace Plugin.ZendeNix.App.Extensions
                 .Where(payment => !payment.IsPrepay)
                 .Where(payment => payment.Type.Id == paymentType.Id || payment.Sum == decimal.Zero)
                 .ToList()
-                .ForEach(payment => session.DeletePaymentItem(payment, order as IOrderStub));
+                .ForEach(payment => session.DeletePaymentItem(payment, order));
 
             var sum = order.ResultSum - order.ProcessedPaymentsSum;
-            session.AddPaymentItem(sum, payAdditionalData, paymentType, order as IOrderStub);
+            session.AddPaymentItem(sum, payAdditionalData, paymentType, order);
 
             operationService.SubmitChanges(credentials, session);
         }

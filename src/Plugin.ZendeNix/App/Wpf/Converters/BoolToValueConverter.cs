@@ -18,8 +18,7 @@ namespace Plugin.ZendeNix.App.Wpf.Converters
             }
             else
             {
-                bool v = (bool)value;
-                return v ? this.TrueValue : this.FalseValue;
+                return (bool)value ? this.TrueValue : this.FalseValue;
             }
         }
 

@@ -541,12 +541,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                     return;
                 }
                             
-                var response = await Task.Run(() =>
-                {
-                    var saleToken = _saleToken;
-                    
-                    return PluginContext.PaymentClient.CheckPayment(saleToken);
-                });
+                var response = await Task.Run(() => PluginContext.PaymentClient.CheckPayment(_saleToken));
 
                 if (response != null && response.Code == ResponseCode.Error)
                 {
