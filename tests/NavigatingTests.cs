@@ -1,3 +1,4 @@
+using System;
 using Plugin.ZendeNix.App.Extensions;
 using Plugin.ZendeNix.App.Handlers.IikoNotifications;
 using Plugin.ZendeNix.App.Models;
@@ -48,6 +49,11 @@ namespace Tests
             Assert.Same(ZendeNix, added.Type);
             Assert.Equal(550, added.Sum);
             Assert.Contains("\"IsPaid\": false", ((ExternalPaymentItemAdditionalData)added.AdditionalData).CustomData);
+
+            Host.PaymentTypes.Remove(ZendeNix);
+            var unpaid = Host.AddOrder(false, new OrderProductItem("Суп", 1, 300));
+            Assert.Throws<InvalidOperationException>(() => Host.AddZendeNixPaymentType(unpaid, new NewPayPaymentDataContext { IsPaid = false }));
+            Assert.Empty(unpaid.PaymentItems);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for Ninject (not served by any registry): a kernel that resolves the bindings its modules make,
 // with the binding calls the plug-in uses. A singleton is made once per kernel, a transient binding each time,
-// and a name picks its binding.
+// and a name picks its binding. Disposing a kernel disposes the singletons it made.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ using Ninject.Syntax;
 
 namespace Ninject
 {
-    public interface IKernel
+    public interface IKernel : IDisposable
     {
         IBindingToSyntax<T> Bind<T>();
         T Get<T>();
@@ -50,6 +50,8 @@ namespace Ninject
 
             return found[0].Activate(this);
         }
+
+        public void Dispose() => bindings.ForEach(binding => binding.Dispose());
     }
 
     public class ActivationException : Exception
@@ -57,7 +59,7 @@ namespace Ninject
         public ActivationException(string message) : base(message) { }
     }
 
-    internal interface IBinding
+    internal interface IBinding : IDisposable
     {
         string Name { get; }
     }
@@ -111,6 +113,14 @@ namespace Ninject
                 }
 
                 return instance;
+            }
+        }
+
+        public void Dispose()
+        {
+            if (made && instance is IDisposable disposable)
+            {
+                disposable.Dispose();
             }
         }
     }

@@ -99,7 +99,7 @@ namespace Plugin.ZendeNix.App.Extensions
         public static void AddZendeNixPaymentType(this IOperationService operationService, IOrder order, object customData)
         {
             var credentials = operationService.GetCredentials();
-            var paymentType = operationService.GetZendeNixPaymentType();
+            var paymentType = operationService.GetZendeNixPaymentType() ?? throw new InvalidOperationException("Тип оплаты ZendeNix не найден");
             var payAdditionalData = new ExternalPaymentItemAdditionalData { CustomData = customData.ToJson() };
             var session = operationService.CreateEditSession();
 

@@ -54,6 +54,7 @@ namespace Plugin.ZendeNix.App.DependencyInjection.Controllers
         /// </summary>
         public void ResetModule()
         {
+            this.Kernel?.Dispose();
             this.Kernel = new StandardKernel(this.Module);
         }
 
@@ -63,6 +64,7 @@ namespace Plugin.ZendeNix.App.DependencyInjection.Controllers
         /// <param name="ninjectModule">Модуль для IoC контейнера.</param>
         public void SetModule(NinjectModule ninjectModule)
         {
+            this.Kernel?.Dispose();
             this.Kernel = new StandardKernel(ninjectModule);
         }
 
@@ -87,6 +89,7 @@ namespace Plugin.ZendeNix.App.DependencyInjection.Controllers
         {
             if (disposing)
             {
+                this.Kernel?.Dispose();
                 this.Module?.Dispose();
             }
         }

@@ -66,7 +66,8 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                 {
                     Task.Run(() => PluginContext
                         .ViewControllerSecond
-                        .ShowView(() => BlackGuestPopupView.Generator()));
+                        .ShowView(() => BlackGuestPopupView.Generator()))
+                        .ContinueWith(task => Log.Information("При попытке отобразить qr-code произошел сбой: {ExMessage}", task.Exception.InnerException.Message), TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
             catch (Exception exception)

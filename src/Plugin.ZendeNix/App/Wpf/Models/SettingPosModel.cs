@@ -130,7 +130,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                         NameNewPos = string.Empty;
                     }));
 
-                    PluginContext.Operations.AddNotificationMessage($"Касса {NameNewPos} успешно добавлена", "FpsPlugin",
+                    PluginContext.Operations.AddNotificationMessage($"Касса {posResponse.PosName} успешно добавлена", "FpsPlugin",
                         TimeSpan.FromSeconds(10));
                 }
                 else

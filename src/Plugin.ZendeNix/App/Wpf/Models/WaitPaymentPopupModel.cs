@@ -36,6 +36,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
         private string _saleToken;
         private string _paymentQrCodeLink;
         private Timer _timerPaymentCancel;
+        private DispatcherTimer _dispatcherTimer;
             
         private Action _onCancel;
         private Action<decimal, string> _onOnline;
@@ -169,13 +170,13 @@ namespace Plugin.ZendeNix.App.Wpf.Models
 
         private void CreateTimer()
         {
-            DispatcherTimer dispatcherTimer = new DispatcherTimer
+            _dispatcherTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromSeconds(1),
             };
-            dispatcherTimer.Tick += TimerTick;
+            _dispatcherTimer.Tick += TimerTick;
             _timerTimeSpan = TimeSpan.Zero;
-            dispatcherTimer.Start();
+            _dispatcherTimer.Start();
         }
 
         private List<OrderItem> GetItemsFromOrder(IOrder order)
@@ -305,7 +306,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                     var timeoutPolicy = Policy
                       .TimeoutAsync(TimeSpan.FromMinutes(10));
 
-                    waitAndRetryPolicy
+                    timeoutPolicy.WrapAsync(waitAndRetryPolicy)
                       .ExecuteAsync(() =>
                           Task.Run(() =>
                           {
@@ -638,6 +639,7 @@ namespace Plugin.ZendeNix.App.Wpf.Models
                     _onCancel = null;
                     _onOnline = null;
                     _onOffline = null;
+                    _dispatcherTimer?.Stop();
 
                     if (_timerPaymentCancel != null)
                     {
